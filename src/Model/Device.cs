@@ -12,7 +12,6 @@ using Quobject.SocketIoClientDotNet.Client;
 using QuadaVel.Matrix.Class;
 using QuadaVel.Matrix.ViewModel;
 using System.Windows.Forms;
-using QuadaVel.Matrix.Properties;
 using System.IO;
 using System.Diagnostics;
 using System.Threading.Tasks;

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
 
-using MahApps.Metro;
 using MahApps.Metro.Controls;
 
 using QuadaVel.Matrix.Model;

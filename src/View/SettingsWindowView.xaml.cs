@@ -3,7 +3,6 @@ using System.Windows.Input;
 using System.Windows.Forms;
 using System.IO;
 
-using MahApps.Metro;
 using MahApps.Metro.Controls;
 using GalaSoft.MvvmLight.Messaging;
 using QuadaVel.Matrix.Model;
@@ -77,7 +76,7 @@ namespace QuadaVel.Matrix.View
             {
                 folderBrowser.SelectedPath = ViewModelLocator.Settings.Settings.DefaultFolder;
             }
-            if (folderBrowser.ShowDialog() == DialogResult.OK)
+            if (folderBrowser.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 ViewModelLocator.Settings.Settings.DefaultFolder = folderBrowser.SelectedPath;
             }
@@ -98,7 +97,7 @@ namespace QuadaVel.Matrix.View
             // Only PNG files can be picked as overlay templates.
             fileBrowser.Filter = "Image Files(*.PNG)| *.PNG";
 
-            if (fileBrowser.ShowDialog() == DialogResult.OK)
+            if (fileBrowser.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 SetFileBrowserPath(obj, fileBrowser.FileName);
             }

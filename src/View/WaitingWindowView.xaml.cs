@@ -3,7 +3,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 
-using MahApps.Metro;
 using MahApps.Metro.Controls;
 
 using QuadaVel.Matrix.Model;

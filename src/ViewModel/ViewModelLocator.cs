@@ -1,7 +1,7 @@
 namespace QuadaVel.Matrix.ViewModel
 {
     using GalaSoft.MvvmLight.Ioc;
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
 
     /// <summary>
     /// 试图模型定位类

@@ -621,8 +621,8 @@ namespace QuadaVel.Matrix.Model
                     }
                     lastPhoto = name;
 
-                    // The escaped form is used for the URL and as the DownloadList key. The
-                    // unescaped path gives the local file name.
+                    // The escaped form is used for the URL. DownloadList holds the path as sent, as
+                    // the catch-up task keeps it. The unescaped path gives the local file name.
                     name = Uri.EscapeDataString(name);
                     string destName = null;
 
@@ -640,7 +640,7 @@ namespace QuadaVel.Matrix.Model
                         System.Diagnostics.Trace.TraceInformation("{0} {1} {2} not matched {3} {4} return", DateTime.Now, ip, ssid, TransmitOption, destName);
                         return;
                     }
-                    if (!DownloadList.Contains(name))
+                    if (!DownloadList.Contains(filename.ToString()))
                     {
                         Status = string.Format(LanguageManage.GetDefines("TableMsg_Status_Downloading"), onlyName);
                         // DownloadDelay is in seconds.

@@ -1,0 +1,96 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using QuadaVel.Matrix.Class;
+using Xunit;
+
+namespace QuadaVel.Matrix.Tests
+{
+    public class ImageProcessingTests : IDisposable
+    {
+        readonly string folder = Path.Combine(Path.GetTempPath(), "templates-" + Guid.NewGuid().ToString("N"));
+        readonly string photo;
+
+        public ImageProcessingTests()
+        {
+            Directory.CreateDirectory(folder);
+            photo = Path.Combine(folder, "photo.png");
+            TestImages.Save(photo, 40, 30, Color.Red, ImageFormat.Png);
+        }
+
+        public void Dispose()
+        {
+            RegistryManage.LoadSoftwareSettings(TestSettings.Current);
+            Directory.Delete(folder, true);
+        }
+
+        static void AssertColor(Color expected, Color actual)
+        {
+            Assert.Equal(expected.ToArgb(), actual.ToArgb());
+        }
+
+        [Fact]
+        public void ApplyPhotoDrawsThePhotoInTheRectangleUnderTheTemplate()
+        {
+            string template = Path.Combine(folder, "template.png");
+            TestImages.SaveFrame(template, 100, 80, new Rectangle(10, 10, 50, 40));
+            TestSettings.Current.TemplatePath = template;
+            TestSettings.Current.TemplatePosition = "10,10,50,40";
+
+            ImageProcessing.ApplyPhoto(photo);
+
+            using (Bitmap result = TestImages.Load(photo))
+            {
+                Assert.Equal(new Size(100, 80), result.Size);
+                AssertColor(Color.Red, result.GetPixel(35, 30));
+                AssertColor(Color.Blue, result.GetPixel(5, 5));
+                AssertColor(Color.Blue, result.GetPixel(80, 60));
+            }
+        }
+
+        [Fact]
+        public void ApplyPhotoFrameTurnsAPhotoWithoutOrientationAndUsesTheVerticalFrame()
+        {
+            string horizontal = Path.Combine(folder, "horizontal.png");
+            string vertical = Path.Combine(folder, "vertical.png");
+            TestImages.Save(horizontal, 40, 30, Color.Green, ImageFormat.Png);
+            TestImages.SaveFrame(vertical, 30, 40, new Rectangle(5, 5, 20, 30));
+            TestSettings.Current.TemplateHorizontalPath = horizontal;
+            TestSettings.Current.TemplateVerticalPath = vertical;
+            using (Bitmap marked = TestImages.Load(photo))
+            {
+                using (Graphics g = Graphics.FromImage(marked))
+                    g.FillRectangle(Brushes.Lime, 0, 0, 10, 10);
+                marked.Save(photo, ImageFormat.Png);
+            }
+
+            ImageProcessing.ApplyPhotoFrame(photo);
+
+            using (Bitmap result = TestImages.Load(photo))
+            {
+                Assert.Equal(new Size(30, 40), result.Size);
+                AssertColor(Color.Blue, result.GetPixel(1, 1));
+                AssertColor(Color.Red, result.GetPixel(15, 20));
+                // Turned a quarter to the left: the photo's top left corner is now at the bottom left.
+                AssertColor(Color.Lime, result.GetPixel(7, 32));
+            }
+        }
+
+        [Fact]
+        public void AFileThatIsNotAnImageIsLeftAsItWas()
+        {
+            string template = Path.Combine(folder, "template.png");
+            TestImages.SaveFrame(template, 100, 80, new Rectangle(10, 10, 50, 40));
+            TestSettings.Current.TemplatePath = template;
+            TestSettings.Current.TemplateVerticalPath = template;
+            TestSettings.Current.TemplatePosition = "10,10,50,40";
+            File.WriteAllText(photo, "not an image");
+
+            ImageProcessing.ApplyPhoto(photo);
+            ImageProcessing.ApplyPhotoFrame(photo);
+
+            Assert.Equal("not an image", File.ReadAllText(photo));
+        }
+    }
+}

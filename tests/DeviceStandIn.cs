@@ -5,7 +5,6 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Net.Sockets;
 using System.Threading;
-using QuadaVel.Matrix.ViewModel;
 using Xunit;
 
 namespace QuadaVel.Matrix.Tests
@@ -66,66 +65,5 @@ namespace QuadaVel.Matrix.Tests
     [CollectionDefinition("device")]
     public class DeviceCollection : ICollectionFixture<DeviceStandIn>
     {
-    }
-
-    public static class TestSettings
-    {
-        static bool locatorCreated;
-
-        /// <summary>
-        /// The settings that the program reads, through a ViewModelLocator as App.xaml creates it.
-        /// </summary>
-        public static QuadaVel.Matrix.Model.SettingsModel Current
-        {
-            get
-            {
-                lock (typeof(TestSettings))
-                {
-                    if (!locatorCreated)
-                    {
-                        new ViewModelLocator();
-                        locatorCreated = true;
-                    }
-                }
-                return ViewModelLocator.Settings.Settings;
-            }
-        }
-    }
-
-    public static class TestImages
-    {
-        public static void Save(string path, int width, int height, Color color, ImageFormat format)
-        {
-            using (Bitmap bitmap = new Bitmap(width, height))
-            {
-                using (Graphics g = Graphics.FromImage(bitmap))
-                {
-                    g.Clear(color);
-                }
-                bitmap.Save(path, format);
-            }
-        }
-
-        /// <summary>
-        /// A frame: opaque blue with a transparent window at (x, y, w, h).
-        /// </summary>
-        public static void SaveFrame(string path, int width, int height, Rectangle window)
-        {
-            using (Bitmap bitmap = new Bitmap(width, height))
-            {
-                using (Graphics g = Graphics.FromImage(bitmap))
-                {
-                    g.Clear(Color.Blue);
-                    g.SetClip(window);
-                    g.Clear(Color.Transparent);
-                }
-                bitmap.Save(path, ImageFormat.Png);
-            }
-        }
-
-        public static Bitmap Load(string path)
-        {
-            return new Bitmap(new MemoryStream(File.ReadAllBytes(path)));
-        }
     }
 }

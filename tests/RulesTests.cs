@@ -18,7 +18,7 @@ namespace QuadaVel.Matrix.Tests
     {
         public AddressDialogTests()
         {
-            TestSettings.Current.ToString();
+            TestSettings.CreateLocator();
             // Under Mono, MainViewModel's WPF fields fail to load once; only then do the commands,
             // whose valid branch calls MainViewModel, compile.
             try

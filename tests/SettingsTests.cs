@@ -23,7 +23,7 @@ namespace QuadaVel.Matrix.Tests
 
         public SettingsJobTests()
         {
-            TestSettings.Current.ToString();
+            TestSettings.CreateLocator();
             viewModel = ViewModelLocator.Settings;
             using (RegistryKey key = Registry.CurrentUser.OpenSubKey(Key))
             {

@@ -33,10 +33,7 @@ namespace QuadaVel.Matrix.Tests
         [Fact]
         public void ApplyPhotoDrawsThePhotoInTheRectangleUnderTheTemplate()
         {
-            string template = Path.Combine(folder, "template.png");
-            TestImages.SaveFrame(template, 100, 80, new Rectangle(10, 10, 50, 40));
-            TestSettings.Current.TemplatePath = template;
-            TestSettings.Current.TemplatePosition = "10,10,50,40";
+            TestImages.UseTemplate(folder);
 
             ImageProcessing.ApplyPhoto(photo);
 
@@ -80,11 +77,7 @@ namespace QuadaVel.Matrix.Tests
         [Fact]
         public void AFileThatIsNotAnImageIsLeftAsItWas()
         {
-            string template = Path.Combine(folder, "template.png");
-            TestImages.SaveFrame(template, 100, 80, new Rectangle(10, 10, 50, 40));
-            TestSettings.Current.TemplatePath = template;
-            TestSettings.Current.TemplateVerticalPath = template;
-            TestSettings.Current.TemplatePosition = "10,10,50,40";
+            TestSettings.Current.TemplateVerticalPath = TestImages.UseTemplate(folder);
             File.WriteAllText(photo, "not an image");
 
             ImageProcessing.ApplyPhoto(photo);

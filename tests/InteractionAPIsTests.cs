@@ -116,10 +116,7 @@ namespace QuadaVel.Matrix.Tests
         [Fact]
         public void WithOverlayTemplateTheSavedPhotoTakesTheTemplateSize()
         {
-            string template = Path.Combine(folder, "template.png");
-            TestImages.SaveFrame(template, 100, 80, new Rectangle(10, 10, 50, 40));
-            TestSettings.Current.TemplatePath = template;
-            TestSettings.Current.TemplatePosition = "10,10,50,40";
+            TestImages.UseTemplate(folder);
             TestSettings.Current.RbtnTemplateType = SettingsModel.TemplateType.OverlayTemplate;
             string destName = Path.Combine(folder, "IMG_0001.JPG");
 

@@ -68,6 +68,19 @@ namespace QuadaVel.Matrix.Tests
             }
         }
 
+        /// <summary>
+        /// Sets a 100x80 template in folder, with its window at the configured rectangle
+        /// (10, 10, 50, 40), as the OverlayTemplate settings; returns its path.
+        /// </summary>
+        public static string UseTemplate(string folder)
+        {
+            string template = Path.Combine(folder, "template.png");
+            SaveFrame(template, 100, 80, new Rectangle(10, 10, 50, 40));
+            TestSettings.Current.TemplatePath = template;
+            TestSettings.Current.TemplatePosition = "10,10,50,40";
+            return template;
+        }
+
         public static Bitmap Load(string path)
         {
             return new Bitmap(new MemoryStream(File.ReadAllBytes(path)));

@@ -25,20 +25,28 @@ namespace QuadaVel.Matrix.Tests
             Directory.Delete(folder, true);
         }
 
+        /// <summary>
+        /// Near enough for JPEG's losses; the colours used differ by far more.
+        /// </summary>
         static void AssertColor(Color expected, Color actual)
         {
-            Assert.Equal(expected.ToArgb(), actual.ToArgb());
+            Assert.InRange(actual.R, expected.R - 40, expected.R + 40);
+            Assert.InRange(actual.G, expected.G - 40, expected.G + 40);
+            Assert.InRange(actual.B, expected.B - 40, expected.B + 40);
         }
 
         [Fact]
-        public void ApplyPhotoDrawsThePhotoInTheRectangleUnderTheTemplate()
+        public void ApplyPhotoDrawsThePhotoInTheRectangleUnderTheTemplateAndKeepsItsFormat()
         {
             TestImages.UseTemplate(folder);
+            string jpeg = Path.Combine(folder, "photo.jpg");
+            TestImages.Save(jpeg, 40, 30, Color.Red, ImageFormat.Jpeg);
 
-            ImageProcessing.ApplyPhoto(photo);
+            ImageProcessing.ApplyPhoto(jpeg);
 
-            using (Bitmap result = TestImages.Load(photo))
+            using (Bitmap result = TestImages.Load(jpeg))
             {
+                Assert.Equal(ImageFormat.Jpeg.Guid, result.RawFormat.Guid);
                 Assert.Equal(new Size(100, 80), result.Size);
                 AssertColor(Color.Red, result.GetPixel(35, 30));
                 AssertColor(Color.Blue, result.GetPixel(5, 5));
@@ -47,12 +55,12 @@ namespace QuadaVel.Matrix.Tests
         }
 
         [Fact]
-        public void ApplyPhotoFrameTurnsAPhotoWithoutOrientationAndUsesTheVerticalFrame()
+        public void ApplyPhotoFrameKeepsAPhotoWithoutOrientationUprightInTheHorizontalFrame()
         {
             string horizontal = Path.Combine(folder, "horizontal.png");
             string vertical = Path.Combine(folder, "vertical.png");
-            TestImages.Save(horizontal, 40, 30, Color.Green, ImageFormat.Png);
-            TestImages.SaveFrame(vertical, 30, 40, new Rectangle(5, 5, 20, 30));
+            TestImages.SaveFrame(horizontal, 40, 30, new Rectangle(5, 5, 30, 20));
+            TestImages.Save(vertical, 30, 40, Color.Green, ImageFormat.Png);
             TestSettings.Current.TemplateHorizontalPath = horizontal;
             TestSettings.Current.TemplateVerticalPath = vertical;
             using (Bitmap marked = TestImages.Load(photo))
@@ -66,11 +74,11 @@ namespace QuadaVel.Matrix.Tests
 
             using (Bitmap result = TestImages.Load(photo))
             {
-                Assert.Equal(new Size(30, 40), result.Size);
+                Assert.Equal(new Size(40, 30), result.Size);
                 AssertColor(Color.Blue, result.GetPixel(1, 1));
-                AssertColor(Color.Red, result.GetPixel(15, 20));
-                // Turned a quarter to the left: the photo's top left corner is now at the bottom left.
-                AssertColor(Color.Lime, result.GetPixel(7, 32));
+                AssertColor(Color.Red, result.GetPixel(20, 15));
+                // Not turned: the photo's top left corner stays at the top left.
+                AssertColor(Color.Lime, result.GetPixel(7, 7));
             }
         }
 

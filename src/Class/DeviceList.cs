@@ -126,7 +126,11 @@ namespace QuadaVel.Matrix.Class
                         dev.IP = ips[ips.Length - 1];
                     }
 
-                    CheckDevice(dev);
+                    // The same lock as the IP scan's adds, which change the same list.
+                    lock (lockObj)
+                    {
+                        CheckDevice(dev);
+                    }
                 }
             }
 
@@ -204,6 +208,7 @@ namespace QuadaVel.Matrix.Class
             }
 
             deviceList.Remove(dev);
+            dev.Dispose();
         }
 
         public void LoadManualList()
@@ -275,9 +280,14 @@ namespace QuadaVel.Matrix.Class
             string data = "你好,TEST SEND!";
             byte[] buff = System.Text.Encoding.UTF8.GetBytes(data);
 
-            sock.SendTo(buff, iep1);
-
-            sock.Close();
+            try
+            {
+                sock.SendTo(buff, iep1);
+            }
+            finally
+            {
+                sock.Close();
+            }
         }
 
         /// <summary>

@@ -23,14 +23,20 @@ namespace QuadaVel.Matrix.Class
                 using (var stream = new MemoryStream(File.ReadAllBytes(photoPath)))
                 using (var image = System.Drawing.Image.FromStream(stream))
                 {
+                    Image watermark = null;
                     try
                     {
                         byte orientation = image.PropertyItems.Where(m => m.Id == 274).ToArray().FirstOrDefault()?.Value[0] ?? 0;
-                        Image watermark;
 
-                        if (orientation == 1)
+                        // Upright (1), untagged (0) and upside-down (3) photos are landscape; 6 and 8
+                        // are turned a quarter to the right or to the left.
+                        if (orientation != 6 && orientation != 8)
                         {
                             watermark = Image.FromFile(ViewModelLocator.Settings.Settings.TemplateHorizontalPath);
+                            if (orientation == 3)
+                            {
+                                image.RotateFlip(RotateFlipType.Rotate180FlipNone);
+                            }
                         }
                         else if (orientation == 6)
                         {
@@ -42,15 +48,24 @@ namespace QuadaVel.Matrix.Class
                             watermark = Image.FromFile(ViewModelLocator.Settings.Settings.TemplateVerticalPath);
                             image.RotateFlip(RotateFlipType.Rotate270FlipNone);
                         }
+                        // The pixels now stand upright, so the tag goes; else viewers turn the saved
+                        // photo once more.
+                        if (orientation == 3 || orientation == 6 || orientation == 8)
+                        {
+                            image.RemovePropertyItem(274);
+                        }
 
                         Image newImage = CombinImage(watermark, image);
                         newImage.Save(photoPath);
                         newImage.Dispose();
-                        watermark.Dispose();
                     }
                     catch(Exception e)
                     {
                         Trace.TraceError("open photo frame error {0}, please check the path", e.Message);
+                    }
+                    finally
+                    {
+                        watermark?.Dispose();
                     }
                 }
             }
@@ -71,21 +86,26 @@ namespace QuadaVel.Matrix.Class
                 using (var stream = new MemoryStream(File.ReadAllBytes(photoPath)))
                 using (var image = System.Drawing.Image.FromStream(stream))
                 {
+                    Image watermark = null;
                     try
                     {
-                        Image watermark = Image.FromFile(ViewModelLocator.Settings.Settings.TemplatePath);
+                        watermark = Image.FromFile(ViewModelLocator.Settings.Settings.TemplatePath);
                         int x = ViewModelLocator.Settings.Settings.TemplateX;
                         int y = ViewModelLocator.Settings.Settings.TemplateY;
                         int w = ViewModelLocator.Settings.Settings.TemplateWidth;
                         int h = ViewModelLocator.Settings.Settings.TemplateHeight;
                         Image newImage = CombinImage(watermark, image, new Rectangle(x, y, w,h));
-                        newImage.Save(photoPath);
+                        // The new bitmap has no format of its own, so it is saved in the photo's.
+                        newImage.Save(photoPath, image.RawFormat);
                         newImage.Dispose();
-                        watermark.Dispose();
                     }
                     catch (Exception e)
                     {
                         Trace.TraceError("open photo frame error {0}, please check the path", e.Message);
+                    }
+                    finally
+                    {
+                        watermark?.Dispose();
                     }
                 }
             }

@@ -40,6 +40,10 @@ namespace QuadaVel.Matrix.Class
             public bool Success;
             public string Msg;
             public JArray Array;
+            /// <summary>
+            /// Where a download was saved, in its subfolder and under its new name.
+            /// </summary>
+            public string FilePath;
         }
 
         public delegate void ApiCallback(ApiEventArgs args);
@@ -120,7 +124,7 @@ namespace QuadaVel.Matrix.Class
 
             Task.Factory.StartNew(() =>
             {
-                ApiEventArgs args = new ApiEventArgs() { Msg = escapedPath };
+                ApiEventArgs args = new ApiEventArgs() { Msg = escapedPath, FilePath = destName };
                 // The semaphore may be replaced meanwhile, so the one waited on is the one released.
                 Semaphore slots = semaphore;
                 slots.WaitOne();

@@ -76,7 +76,7 @@ namespace QuadaVel.Matrix.Class
             var resourceDictionary = source.FirstOrDefault(d => d.Source.OriginalString.Equals(requestedCulture));
             if (resourceDictionary == null)
             {
-                requestedCulture = "Resources/Languages/en-us.xaml";
+                requestedCulture = "/Resources/Languages/en-us.xaml";
                 resourceDictionary = source.FirstOrDefault(d => d.Source.OriginalString.Equals(requestedCulture));
             }
 

@@ -119,9 +119,13 @@ namespace QuadaVel.Matrix.Class
             {
                 returnResult = "Win7";
             }
-            else if (ver.Major == 6 && ver.Minor == 3)
+            else if (ver.Major == 6 && ver.Minor == 2)
             {
                 returnResult = "Win8";
+            }
+            else if (ver.Major == 6 && ver.Minor == 3)
+            {
+                returnResult = "Win8.1";
             }
             else if (ver.Major == 10)
             {

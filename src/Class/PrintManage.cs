@@ -31,7 +31,7 @@ namespace QuadaVel.Matrix.Class
                         }
                         else
                         {
-                            currgImage = Image.FromFile(folder + "\\" + image);
+                            currgImage = Image.FromFile(image);
                         }
                         // Turns the photo to match the page. On a landscape page a tall photo
                         // turns 270°. On a portrait page a wide photo turns 90°. Square photos are
@@ -49,6 +49,8 @@ namespace QuadaVel.Matrix.Class
                         // The image is stretched to the whole sheet and its aspect ratio is not
                         // kept.
                         printArgs.Graphics.DrawImage(currgImage, printArgs.PageBounds);
+                        // Releases the file and the memory once the page is drawn.
+                        currgImage.Dispose();
                     });
                 // 打印文档。
                 prtdoc.Print();

@@ -29,13 +29,13 @@ namespace QuadaVel.Matrix.Converter
             {
                 return null;
             }
-            // Unchecking yields null, so only the button being checked writes its parameter back
-            // to the source.
+            // Unchecking writes nothing, so only the button being checked writes its parameter
+            // back to the source.
             if ((bool)value)
             {
                 return parameter.ToString();
             }
-            return null;
+            return Binding.DoNothing;
         }
     }
 }

@@ -374,6 +374,8 @@ namespace QuadaVel.Matrix.Model
         public void Dispose()
         {
             System.Diagnostics.Trace.TraceInformation("{0} {1} {2} dispose", DateTime.Now, ip, ssid);
+            // Closing the socket also ends its reconnection attempts.
+            socket?.Close();
         }
 
         /// <summary>
@@ -707,7 +709,7 @@ namespace QuadaVel.Matrix.Model
             {
                 if (ViewModelLocator.Settings.Settings.AutoPrint)
                 {
-                    PrintManage.AutoPrint(RecivingPath, filename);
+                    PrintManage.AutoPrint(Path.GetDirectoryName(args.FilePath), Path.GetFileName(args.FilePath));
                 }
                 Status = filename + LanguageManage.GetDefines("TableMsg_Status_DownloadFinished");  //传输完成
             }

@@ -255,9 +255,9 @@ namespace QuadaVel.Matrix.Model
             get { return $"{templateX},{templateY},{templateWidth},{templateHeight}"; }
             set
             {
-                // Compared against the last string assigned, not against the getter, so setting
-                // the same text after editing X directly still skips parsing.
-                if (templatePosition != value)
+                // Compared against the getter, so setting the same text after editing X directly
+                // parses it again.
+                if (TemplatePosition != value)
                 {
                     templatePosition = value;
                     // Missing or non-numeric parts become 0: "5,7" gives X=5, Y=7, width 0, height

@@ -16,9 +16,9 @@ namespace QuadaVel.Matrix.View
         {
             this.InitializeComponent();
             this.Owner = System.Windows.Application.Current.MainWindow;
-            // This registration is removed only through PART_CloseButton_Click; closing the window
-            // any other way leaves it registered.
+            // This registration is removed when the window closes, whichever way it is closed.
             Messenger.Default.Register<MsgModel>(this, MessageShow);
+            this.Closed += (sender, e) => { Messenger.Default.Unregister<MsgModel>(this, MessageShow); };
         }
 
         private void PART_CloseButton_Click(object sender, RoutedEventArgs e)

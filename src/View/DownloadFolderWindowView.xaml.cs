@@ -56,6 +56,7 @@ namespace QuadaVel.Matrix.View
                 // Cancelling the folder picker leaves the current path unchanged.
                 device.RecivingPath = dlg.SelectedPath;
             }
+            dlg.Dispose();
         }
 
         private void ButtonSave_Click(object sender, RoutedEventArgs e)

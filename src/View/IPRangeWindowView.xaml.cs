@@ -16,9 +16,10 @@ namespace QuadaVel.Matrix.View
         {
             this.InitializeComponent();
             this.Owner = System.Windows.Application.Current.MainWindow;
-            // Unregistered only in PART_CloseButton_Click, which also runs after a successful
-            // PasswordMode reply.
+            // Unregistered when the window closes, by PART_CloseButton_Click (which also runs after
+            // a successful PasswordMode reply) or any other way.
             Messenger.Default.Register<MsgModel>(this, MessageShow);
+            this.Closed += (sender, e) => { Messenger.Default.Unregister<MsgModel>(this, MessageShow); };
         }
 
         private void PART_CloseButton_Click(object sender, RoutedEventArgs e)

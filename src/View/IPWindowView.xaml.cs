@@ -26,8 +26,9 @@ namespace QuadaVel.Matrix.View
             // window.
             this.Owner = Application.Current.MainWindow;
             // Any MsgModel sent through the default messenger reaches this window while it is
-            // open, whichever view model sent it.
+            // open, whichever view model sent it. Closing it any way unregisters it.
             Messenger.Default.Register<MsgModel>(this, MessageShow);
+            this.Closed += (sender, e) => { Messenger.Default.Unregister<MsgModel>(this, MessageShow); };
         }
 
         /// <summary>

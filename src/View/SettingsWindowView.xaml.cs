@@ -80,6 +80,7 @@ namespace QuadaVel.Matrix.View
             {
                 ViewModelLocator.Settings.Settings.DefaultFolder = folderBrowser.SelectedPath;
             }
+            folderBrowser.Dispose();
         }
 
         /// <summary>
@@ -89,10 +90,11 @@ namespace QuadaVel.Matrix.View
         private void ShowFileBrowser(SettingsModel.TemplatePathType obj)
         {
             OpenFileDialog fileBrowser = new OpenFileDialog();
-            // The initial directory is set only when the stored path names an existing directory.
-            if (Directory.Exists(GetFileBrowserPath(obj)))
+            // The stored path is the chosen file; the picker starts in its folder when that exists.
+            string templatePath = GetFileBrowserPath(obj);
+            if (templatePath != "" && Directory.Exists(Path.GetDirectoryName(templatePath)))
             {
-                fileBrowser.InitialDirectory = GetFileBrowserPath(obj);
+                fileBrowser.InitialDirectory = Path.GetDirectoryName(templatePath);
             }
             // Only PNG files can be picked as overlay templates.
             fileBrowser.Filter = "Image Files(*.PNG)| *.PNG";
@@ -101,6 +103,7 @@ namespace QuadaVel.Matrix.View
             {
                 SetFileBrowserPath(obj, fileBrowser.FileName);
             }
+            fileBrowser.Dispose();
         }
 
         /// <summary>
@@ -110,8 +113,8 @@ namespace QuadaVel.Matrix.View
         /// <returns></returns>
         private string GetFileBrowserPath(SettingsModel.TemplatePathType obj)
         {
-            // An enum value that is not handled returns an empty string, which fails the
-            // Directory.Exists check in the caller.
+            // An enum value that is not handled returns an empty string, for which the caller sets
+            // no initial folder.
             string result = "";
 
             switch (obj)

@@ -427,7 +427,7 @@ namespace QuadaVel.Matrix.ViewModel
                 RegistryManage.SaveDeviceSettings(device);
             }
 
-            MessageBox.Show(LanguageManage.GetDefines("MessageBox_Content_RestartAllPhotoNo"), "QuadaVel", MessageBoxButton.YesNo, MessageBoxImage.Asterisk);
+            MessageBox.Show(LanguageManage.GetDefines("MessageBox_Content_RestartAllPhotoNo"), "QuadaVel", MessageBoxButton.OK, MessageBoxImage.Asterisk);
         }
 
         /// <summary>

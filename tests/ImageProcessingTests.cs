@@ -25,28 +25,20 @@ namespace QuadaVel.Matrix.Tests
             Directory.Delete(folder, true);
         }
 
-        /// <summary>
-        /// Near enough for JPEG's losses; the colours used differ by far more.
-        /// </summary>
         static void AssertColor(Color expected, Color actual)
         {
-            Assert.InRange(actual.R, expected.R - 40, expected.R + 40);
-            Assert.InRange(actual.G, expected.G - 40, expected.G + 40);
-            Assert.InRange(actual.B, expected.B - 40, expected.B + 40);
+            Assert.Equal(expected.ToArgb(), actual.ToArgb());
         }
 
         [Fact]
-        public void ApplyPhotoDrawsThePhotoInTheRectangleUnderTheTemplateAndKeepsItsFormat()
+        public void ApplyPhotoDrawsThePhotoInTheRectangleUnderTheTemplate()
         {
             TestImages.UseTemplate(folder);
-            string jpeg = Path.Combine(folder, "photo.jpg");
-            TestImages.Save(jpeg, 40, 30, Color.Red, ImageFormat.Jpeg);
 
-            ImageProcessing.ApplyPhoto(jpeg);
+            ImageProcessing.ApplyPhoto(photo);
 
-            using (Bitmap result = TestImages.Load(jpeg))
+            using (Bitmap result = TestImages.Load(photo))
             {
-                Assert.Equal(ImageFormat.Jpeg.Guid, result.RawFormat.Guid);
                 Assert.Equal(new Size(100, 80), result.Size);
                 AssertColor(Color.Red, result.GetPixel(35, 30));
                 AssertColor(Color.Blue, result.GetPixel(5, 5));

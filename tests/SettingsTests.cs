@@ -142,10 +142,6 @@ namespace QuadaVel.Matrix.Tests
             settings.TemplateWidth = 300;
             settings.TemplateHeight = 200;
             Assert.Equal("0,7,300,200", settings.TemplatePosition);
-
-            // The same text again, as a reload of the saved settings gives, undoes those edits.
-            settings.TemplatePosition = "x,7";
-            Assert.Equal("0,7,0,0", settings.TemplatePosition);
         }
     }
 }

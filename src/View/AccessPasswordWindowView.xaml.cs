@@ -18,7 +18,7 @@ namespace QuadaVel.Matrix.View
             this.Owner = System.Windows.Application.Current.MainWindow;
             // This registration is removed when the window closes, whichever way it is closed.
             Messenger.Default.Register<MsgModel>(this, MessageShow);
-            this.Closed += (sender, e) => { Messenger.Default.Unregister<MsgModel>(this, MessageShow); };
+            this.Unloaded += (sender, e) => { Messenger.Default.Unregister(this); };
         }
 
         private void PART_CloseButton_Click(object sender, RoutedEventArgs e)

@@ -19,7 +19,7 @@ namespace QuadaVel.Matrix.View
             // Unregistered when the window closes, by PART_CloseButton_Click (which also runs after
             // a successful PasswordMode reply) or any other way.
             Messenger.Default.Register<MsgModel>(this, MessageShow);
-            this.Closed += (sender, e) => { Messenger.Default.Unregister<MsgModel>(this, MessageShow); };
+            this.Unloaded += (sender, e) => { Messenger.Default.Unregister(this); };
         }
 
         private void PART_CloseButton_Click(object sender, RoutedEventArgs e)

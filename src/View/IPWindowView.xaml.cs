@@ -28,7 +28,7 @@ namespace QuadaVel.Matrix.View
             // Any MsgModel sent through the default messenger reaches this window while it is
             // open, whichever view model sent it. Closing it any way unregisters it.
             Messenger.Default.Register<MsgModel>(this, MessageShow);
-            this.Closed += (sender, e) => { Messenger.Default.Unregister<MsgModel>(this, MessageShow); };
+            this.Unloaded += (sender, e) => { Messenger.Default.Unregister(this); };
         }
 
         /// <summary>

@@ -37,7 +37,7 @@ namespace QuadaVel.Matrix.View
 
         /// <summary>
         /// Any failed reply shows the address error, whatever the command; a successful
-        /// PasswordMode reply closes the dialog. Other successful replies are ignored.
+        /// Close reply closes the dialog. Other successful replies are ignored.
         /// </summary>
         private void MessageShow(MsgModel msg)
         {
@@ -45,7 +45,7 @@ namespace QuadaVel.Matrix.View
             {
                 MessageBox.Show("IP地址错误", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
-            else if (msg.CmdType == ComdDefine.PasswordMode)
+            else if (msg.CmdType == CmdType.Close)
             {
                 this.PART_CloseButton_Click(this, null);
             }

@@ -51,7 +51,7 @@ namespace QuadaVel.Matrix.View
 
         /// <summary>
         /// A failed reply shows the address error and keeps the dialog open; a successful
-        /// PasswordMode reply closes it.
+        /// Close reply closes it.
         /// </summary>
         private void MessageShow(MsgModel msg)
         {
@@ -59,7 +59,7 @@ namespace QuadaVel.Matrix.View
             {
                 MessageBox.Show("IP地址错误", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
-            else if (msg.CmdType == ComdDefine.PasswordMode)
+            else if (msg.CmdType == CmdType.Close)
             {
                 this.PART_CloseButton_Click(this, null);
             }

@@ -17,7 +17,7 @@ namespace QuadaVel.Matrix.View
             this.InitializeComponent();
             this.Owner = System.Windows.Application.Current.MainWindow;
             // Unregistered when the window closes, by PART_CloseButton_Click (which also runs after
-            // a successful PasswordMode reply) or any other way.
+            // a successful Close reply) or any other way.
             Messenger.Default.Register<MsgModel>(this, MessageShow);
             this.Unloaded += (sender, e) => { Messenger.Default.Unregister(this); };
         }
@@ -38,7 +38,7 @@ namespace QuadaVel.Matrix.View
 
         /// <summary>
         /// Failure shows the address error and leaves the dialog open for correction; a successful
-        /// PasswordMode reply closes it.
+        /// Close reply closes it.
         /// </summary>
         private void MessageShow(MsgModel msg)
         {
@@ -46,7 +46,7 @@ namespace QuadaVel.Matrix.View
             {
                 MessageBox.Show("IP地址错误", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
-            else if (msg.CmdType == ComdDefine.PasswordMode)
+            else if (msg.CmdType == CmdType.Close)
             {
                 this.PART_CloseButton_Click(this, null);
             }

@@ -21,16 +21,16 @@ namespace QuadaVel.Matrix.Class {
 
                 if (device == null) { return; }
                 string ssid = device.SSID;
-                Microsoft.Win32.RegistryKey hklm = Microsoft.Win32.Registry.CurrentUser;
+                Microsoft.Win32.RegistryKey hkcu = Microsoft.Win32.Registry.CurrentUser;
 
                 //set config to regedit
-                string sofeware_name = "CymeLio"; //software folder
+                string software_name = "CymeLio"; //software folder
                 // The SSID becomes part of the key path, so two devices with the same SSID share
                 // one set of settings.
-                string folder_name = "Software\\" + sofeware_name + "\\" + ssid;
-                Microsoft.Win32.RegistryKey software = hklm.OpenSubKey(folder_name, true);
+                string folder_name = "Software\\" + software_name + "\\" + ssid;
+                Microsoft.Win32.RegistryKey software = hkcu.OpenSubKey(folder_name, true);
                 if (software == null)
-                    software = hklm.CreateSubKey(folder_name);
+                    software = hkcu.CreateSubKey(folder_name);
                 device.RecivingPath = software.GetValue("recive_folder", Environment.GetFolderPath(Environment.SpecialFolder.Desktop)).ToString();
                 device.SubFolderOption = software.GetValue("sub_folder_option", "no").ToString();
                 device.SubFolderName = software.GetValue("sub_folder_name", "").ToString();
@@ -40,7 +40,7 @@ namespace QuadaVel.Matrix.Class {
                 // the catch, leaving later fields unassigned.
                 device.DeviceNo = (int)software.GetValue("orderid", 1);
                 device.PhotoNo = (int)software.GetValue("photono", 1);
-                software.Close(); hklm.Close();
+                software.Close(); hkcu.Close();
 
                 // The password is logged as "***" so the trace never holds it.
                 Trace.TraceInformation("{0} load device settings: ssid:{1} ip:{2} recive:{3} suboption:{4} subname{5} pwd:{6} transmit:{7} orderid:{8} photono:{9}", DateTime.Now, device.SSID, device.IP, device.RecivingPath, device.SubFolderOption, device.SubFolderName, "***", device.TransmitOption, device.DeviceNo, device.PhotoNo);
@@ -57,13 +57,13 @@ namespace QuadaVel.Matrix.Class {
         public static void SaveDeviceSettings(Device device) {
             try {
                 string ssid = device.SSID;
-                Microsoft.Win32.RegistryKey hklm = Microsoft.Win32.Registry.CurrentUser;
+                Microsoft.Win32.RegistryKey hkcu = Microsoft.Win32.Registry.CurrentUser;
                 //set config to regedit
-                string sofeware_name = "CymeLio"; //software folder
-                string folder_name = "Software\\" + sofeware_name + "\\" + ssid;
-                Microsoft.Win32.RegistryKey software = hklm.OpenSubKey(folder_name, true);
+                string software_name = "CymeLio"; //software folder
+                string folder_name = "Software\\" + software_name + "\\" + ssid;
+                Microsoft.Win32.RegistryKey software = hkcu.OpenSubKey(folder_name, true);
                 if (software == null)
-                    software = hklm.CreateSubKey(folder_name);
+                    software = hkcu.CreateSubKey(folder_name);
                 // SetValue rejects a null value, so a null string property makes this or a later
                 // write throw and stops the remaining writes.
                 software.SetValue("recive_folder", device.RecivingPath); 
@@ -75,7 +75,7 @@ namespace QuadaVel.Matrix.Class {
                 // LoadDeviceSettings.
                 software.SetValue("orderid", device.DeviceNo);
                 software.SetValue("photono", device.PhotoNo);
-                software.Close(); hklm.Close();
+                software.Close(); hkcu.Close();
                 Trace.TraceInformation("{0} save device settings: ssid:{1} ip:{2} recive:{3} suboption:{4} subname{5} pwd:{6} transmit:{7} orderid:{8} photono:{9}", DateTime.Now, device.SSID, device.IP, device.RecivingPath, device.SubFolderOption, device.SubFolderName, "***", device.TransmitOption, device.DeviceNo, device.PhotoNo);
             } catch (Exception ex) {
                 Trace.TraceError("{0} {1} {2} save device settings error {3}", DateTime.Now, device.SSID, device.IP, ex.Message);
@@ -90,11 +90,11 @@ namespace QuadaVel.Matrix.Class {
 
             //set config to regedit
             string software_name = "CymeLio";
-            Microsoft.Win32.RegistryKey hklm = Microsoft.Win32.Registry.CurrentUser;
+            Microsoft.Win32.RegistryKey hkcu = Microsoft.Win32.Registry.CurrentUser;
             string folder_name = "Software\\" + software_name + "\\" + software_name;
-            Microsoft.Win32.RegistryKey software = hklm.OpenSubKey(folder_name, true);
+            Microsoft.Win32.RegistryKey software = hkcu.OpenSubKey(folder_name, true);
             if (software == null)
-                software = hklm.CreateSubKey(folder_name);
+                software = hkcu.CreateSubKey(folder_name);
             software.SetValue("DefaultFolder", settings.DefaultFolder);
             // Bools are stored as the strings "True"/"False", which is why loading goes through
             // bool.Parse.
@@ -113,7 +113,7 @@ namespace QuadaVel.Matrix.Class {
             // Replaces the semaphore with one fully released at the new limit, for example 10 free
             // slots for MaxConcurrentSelected 10; zero or a negative value throws here.
             InteractionAPIs.semaphore = new System.Threading.Semaphore(settings.MaxConcurrentSelected, settings.MaxConcurrentSelected);
-            software.Close(); hklm.Close();
+            software.Close(); hkcu.Close();
 
             Trace.TraceInformation("{0} save matrix settings, DefaultFolder:{1} AutoTransmit:{2} DownloadDelay:{3} MaxDownload:{4} AutoRename:{5} AutoDownload:{6} TemplateType:{7} TemplateHorizontalPath:{8} TemplateVerticalPath:{9} TemplatePath:{10} TemplatePosition:{11} AutoPrint:{12}",
                 DateTime.Now, settings.DefaultFolder, settings.AutoTransmit, settings.DownloadDelay, settings.MaxConcurrentSelected, settings.AutoRename, settings.AutoDownload, settings.RbtnTemplateType, settings.TemplateHorizontalPath, settings.TemplateVerticalPath, settings.TemplatePath, settings.TemplatePosition, settings.AutoPrint);
@@ -128,11 +128,11 @@ namespace QuadaVel.Matrix.Class {
 
             //set config to regedit
             string software_name = "CymeLio";
-            Microsoft.Win32.RegistryKey hklm = Microsoft.Win32.Registry.CurrentUser;
+            Microsoft.Win32.RegistryKey hkcu = Microsoft.Win32.Registry.CurrentUser;
             string folder_name = "Software\\" + software_name + "\\" + software_name;
-            Microsoft.Win32.RegistryKey software = hklm.OpenSubKey(folder_name, true);
+            Microsoft.Win32.RegistryKey software = hkcu.OpenSubKey(folder_name, true);
             if (software == null)
-                software = hklm.CreateSubKey(folder_name);
+                software = hkcu.CreateSubKey(folder_name);
             settings.DefaultFolder = software.GetValue("DefaultFolder", Environment.GetFolderPath(Environment.SpecialFolder.Desktop)).ToString();
             // Defaults are strings in bool.Toggle's "True"/"False" form so bool.Parse reads both a
             // stored and a default value.
@@ -152,7 +152,7 @@ namespace QuadaVel.Matrix.Class {
             settings.TemplatePosition = software.GetValue("TemplatePosition", ",,,").ToString();
             settings.AutoPrint = bool.Parse(software.GetValue("AutoPrint", "False").ToString());
             InteractionAPIs.semaphore = new System.Threading.Semaphore(settings.MaxConcurrentSelected, settings.MaxConcurrentSelected);
-            software.Close(); hklm.Close();
+            software.Close(); hkcu.Close();
 
             // This message reads "save" although it traces a load.
             Trace.TraceInformation("{0} save matrix settings, DefaultFolder:{1} AutoTransmit:{2} DownloadDelay:{3} MaxDownload:{4} AutoRename:{5} AutoDownload:{6} TemplateType:{7} TemplateHorizontalPath:{8} TemplateVerticalPath:{9} TemplatePath:{10} TemplatePosition:{11} AutoPrint:{12}",

@@ -32,10 +32,10 @@ namespace QuadaVel.Matrix.ViewModel
                     string selected = "";
                     // Falls back to the other key name when the first is missing, and records
                     // which key was found so it can be used when setting the value.
-                    JObject configJObj = (JObject)CymeLio.Helper.GetConfigValue(param, "aperture");
+                    JObject configJObj = CymeLio.Helper.GetConfigValue(param, "aperture");
                     apertureTag = "aperture";
                     if ( null == configJObj ){
-                        configJObj = (JObject)CymeLio.Helper.GetConfigValue(param, "f-number");
+                        configJObj = CymeLio.Helper.GetConfigValue(param, "f-number");
                         apertureTag = "f-number";
                     }
 
@@ -45,21 +45,21 @@ namespace QuadaVel.Matrix.ViewModel
                     SetParam(configJObj, this.ApertureItems);
                     this.ApertureSelected = selected;
 
-                    configJObj = (JObject)CymeLio.Helper.GetConfigValue(param, "shutterspeed");
+                    configJObj = CymeLio.Helper.GetConfigValue(param, "shutterspeed");
                     selected = this.ShutterSelected;
                     SetParam(configJObj, this.ShutterItems);
                     this.ShutterSelected = selected;
 
-                    configJObj = (JObject)CymeLio.Helper.GetConfigValue(param, "iso");
+                    configJObj = CymeLio.Helper.GetConfigValue(param, "iso");
                     selected = this.IsoSelected;
                     SetParam(configJObj, this.IsoItems);
                     this.IsoSelected = selected;
 
-                    configJObj = (JObject)CymeLio.Helper.GetConfigValue(param, "imageformat");
+                    configJObj = CymeLio.Helper.GetConfigValue(param, "imageformat");
                     imageFormatTag = "imageformat";
                     if (null == configJObj)
                     {
-                        configJObj = (JObject)CymeLio.Helper.GetConfigValue(param, "imagequality");
+                        configJObj = CymeLio.Helper.GetConfigValue(param, "imagequality");
                         imageFormatTag = "imagequality";
                     }
 
@@ -67,7 +67,7 @@ namespace QuadaVel.Matrix.ViewModel
                     SetParam(configJObj, this.ImageFormatItems);
                     this.ImageFormatSelected = selected;
 
-                    configJObj = (JObject)CymeLio.Helper.GetConfigValue(param, "whitebalance");
+                    configJObj = CymeLio.Helper.GetConfigValue(param, "whitebalance");
                     selected = this.whiteBlanceSelected;
                     SetParam(configJObj, this.WhiteBlanceItems);
                     this.WhiteBlanceSelected = selected;
@@ -99,15 +99,15 @@ namespace QuadaVel.Matrix.ViewModel
         {
             collection.Clear();
             collection.Add(LanguageManage.GetDefines("CameraParamWindow_LabelContent_NotModify"));
-            JArray aps = jObject == null ? null : (JArray)jObject["choices"];
-            if (aps == null)
+            JArray choices = jObject == null ? null : (JArray)jObject["choices"];
+            if (choices == null)
             {
                 return;
             }
 
-            for(int i=0; i < aps.Count; i++)
+            for(int i=0; i < choices.Count; i++)
             {
-                collection.Add(aps[i].ToString());
+                collection.Add(choices[i].ToString());
             }
         }
 

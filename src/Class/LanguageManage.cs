@@ -62,7 +62,6 @@ namespace QuadaVel.Matrix.Class
 
         public static void InitLanguage(string lang)
         {
-            var ut = lang;
             var source = new List<ResourceDictionary>();
 
             // 首先把原来的语言列表复制到一份list中
@@ -72,7 +71,7 @@ namespace QuadaVel.Matrix.Class
             }
 
             // 查找出对应语言的Resouces.xaml列表
-            var requestedCulture = string.Format("/Resources/Languages/{0}.xaml", ut);
+            var requestedCulture = string.Format("/Resources/Languages/{0}.xaml", lang);
             var resourceDictionary = source.FirstOrDefault(d => d.Source.OriginalString.Equals(requestedCulture));
             if (resourceDictionary == null)
             {

@@ -262,20 +262,20 @@ namespace QuadaVel.Matrix.Model
                     templatePosition = value;
                     // Missing or non-numeric parts become 0: "5,7" gives X=5, Y=7, width 0, height
                     // 0. Extra parts beyond four are ignored. A null value throws here.
-                    string[] pp = value.Split(',');
-                    int[] pi = new int[4];
+                    string[] parts = value.Split(',');
+                    int[] numbers = new int[4];
                     for (int i = 0; i < 4; i++)
                     {
-                        pi[i] = 0;
-                        if (i < pp.Length)
-                            int.TryParse(pp[i], out pi[i]);
+                        numbers[i] = 0;
+                        if (i < parts.Length)
+                            int.TryParse(parts[i], out numbers[i]);
                     }
                     // Assigned through the properties so each changed value raises its own
                     // PropertyChanged.
-                    TemplateX = pi[0];
-                    TemplateY = pi[1];
-                    TemplateWidth = pi[2];
-                    TemplateHeight = pi[3];
+                    TemplateX = numbers[0];
+                    TemplateY = numbers[1];
+                    TemplateWidth = numbers[2];
+                    TemplateHeight = numbers[3];
                 }
             }
         }

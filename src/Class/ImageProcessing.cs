@@ -26,7 +26,7 @@ namespace QuadaVel.Matrix.Class
                     Image watermark = null;
                     try
                     {
-                        byte orientation = image.PropertyItems.Where(m => m.Id == 274).ToArray().FirstOrDefault()?.Value[0] ?? 0;
+                        byte orientation = image.PropertyItems.Where(m => m.Id == 274).FirstOrDefault()?.Value[0] ?? 0;
 
                         // Upright (1), untagged (0) and upside-down (3) photos are landscape; 6 and 8
                         // are turned a quarter to the right or to the left.

@@ -20,37 +20,36 @@ namespace QuadaVel.Matrix.Class
                 // 打印文档
                 System.Drawing.Printing.PrintDocument prtdoc = new System.Drawing.Printing.PrintDocument();
 
-                String sDefaultPrinter = prtdoc.PrinterSettings.PrinterName; //默认打印机名
                 // 事件处理程序，打印页。
                 prtdoc.PrintPage += new PrintPageEventHandler((printSender, printArgs) =>
                     {
-                        Image currgImage = null;
+                        Image currentImage = null;
                         if (folder != null && !folder.Equals(""))
                         {
-                            currgImage = Image.FromFile(folder + "\\" + image);
+                            currentImage = Image.FromFile(folder + "\\" + image);
                         }
                         else
                         {
-                            currgImage = Image.FromFile(image);
+                            currentImage = Image.FromFile(image);
                         }
                         // Turns the photo to match the page. On a landscape page a tall photo
                         // turns 270°. On a portrait page a wide photo turns 90°. Square photos are
                         // left as they are.
                         if (prtdoc.DefaultPageSettings.Landscape == true)
                         {
-                            if (currgImage.Height > currgImage.Width)
-                                currgImage.RotateFlip(RotateFlipType.Rotate270FlipNone);
+                            if (currentImage.Height > currentImage.Width)
+                                currentImage.RotateFlip(RotateFlipType.Rotate270FlipNone);
                         }//画面横向打印，竖向照片旋转为横向
                         else
                         {
-                            if (currgImage.Height < currgImage.Width)
-                                currgImage.RotateFlip(RotateFlipType.Rotate90FlipNone);
+                            if (currentImage.Height < currentImage.Width)
+                                currentImage.RotateFlip(RotateFlipType.Rotate90FlipNone);
                         }//画面纵向打印，横向照片旋转为竖向
                         // The image is stretched to the whole sheet and its aspect ratio is not
                         // kept.
-                        printArgs.Graphics.DrawImage(currgImage, printArgs.PageBounds);
+                        printArgs.Graphics.DrawImage(currentImage, printArgs.PageBounds);
                         // Releases the file and the memory once the page is drawn.
-                        currgImage.Dispose();
+                        currentImage.Dispose();
                     });
                 // 打印文档。
                 prtdoc.Print();

@@ -274,7 +274,7 @@ namespace QuadaVel.Matrix.Class
             Trace.TraceInformation("{0} Capture All...{1}", DateTime.Now, ip);
 
             Socket sock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-            IPEndPoint iep1 = new IPEndPoint(IPAddress.Parse(ip), 41234);
+            IPEndPoint endPoint = new IPEndPoint(IPAddress.Parse(ip), 41234);
             sock.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
 
             string data = "你好,TEST SEND!";
@@ -282,7 +282,7 @@ namespace QuadaVel.Matrix.Class
 
             try
             {
-                sock.SendTo(buff, iep1);
+                sock.SendTo(buff, endPoint);
             }
             finally
             {
@@ -312,7 +312,7 @@ namespace QuadaVel.Matrix.Class
             try
             {
                 File.WriteAllText(listPath, txt);
-                Trace.TraceInformation("{0} save manuallist... {1} {2}", DateTime.Now, listPath, txt.ToString());
+                Trace.TraceInformation("{0} save manuallist... {1} {2}", DateTime.Now, listPath, txt);
             }
             catch(Exception e)
             {

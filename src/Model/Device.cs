@@ -626,11 +626,10 @@ namespace QuadaVel.Matrix.Model
                     // The escaped form is used for the URL. DownloadList holds the path as sent, as
                     // the catch-up task keeps it. The unescaped path gives the local file name.
                     name = Uri.EscapeDataString(name);
-                    string destName = null;
 
                     // getFilePath creates the target folders, so they can appear even when the
                     // checks below then skip the download.
-                    destName = getFilePath(onlyName);
+                    string destName = getFilePath(onlyName);
                     System.Diagnostics.Trace.TraceInformation("{0} {1} {2} destName {3}", DateTime.Now, ip, ssid, destName);
                     if (!NeedDownload)
                     {

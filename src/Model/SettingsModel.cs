@@ -250,8 +250,7 @@ namespace QuadaVel.Matrix.Model
         /// </summary>
         public string TemplatePosition
         {
-            // Built from the four fields, not from templatePosition, so it always reflects the
-            // current X, Y, width and height.
+            // Built from the four fields, so it always reflects the current X, Y, width and height.
             get { return $"{templateX},{templateY},{templateWidth},{templateHeight}"; }
             set
             {
@@ -259,7 +258,6 @@ namespace QuadaVel.Matrix.Model
                 // parses it again.
                 if (TemplatePosition != value)
                 {
-                    templatePosition = value;
                     // Missing or non-numeric parts become 0: "5,7" gives X=5, Y=7, width 0, height
                     // 0. Extra parts beyond four are ignored. A null value throws here.
                     string[] parts = value.Split(',');
@@ -279,10 +277,5 @@ namespace QuadaVel.Matrix.Model
                 }
             }
         }
-
-        /// <summary>
-        /// Holds only the last string given to the setter; it is never read by the getter.
-        /// </summary>
-        private string templatePosition;
     }
 }
